@@ -55,7 +55,7 @@ public class StartOfRoundPatch {
             return;
         }
 
-        Draws.Run(__instance, fresh: false);
+        Draws.Run(__instance, atLoad: false);
     }
 
     /// <summary>
