@@ -106,6 +106,7 @@ internal static class Draws
     {
         var excluded = RandomMoons.Configuration.ExcludedMoons();
         WarnAboutUnmatchedExclusions(excluded);
+        LogMoonsOnce(excluded);
 
         // Locked and excluded moons never enter the pool.
         var moons = MoonPool(excluded);
@@ -137,6 +138,7 @@ internal static class Draws
             GuaranteedAfter = RandomMoons.Configuration.GuaranteedAfter,
             ShipMoon = ShipMoon(startOfRound.currentLevel)
         });
+        LogAbsences(pool, result);
 
         // The counts are merged, not replaced, so moons missing from this pool (locked or excluded
         // now) keep theirs.
@@ -244,6 +246,8 @@ internal static class Draws
             absences.Append($"\n  {pool[i].Key} ({pool[i].RiskLevel}): " +
                             $"{pool[i].Absence} -> {result.Absences[pool[i].Key]}");
         }
+
+        DebugLog.Info(absences.ToString());
     }
 
     // Only the warnings that weren't logged at the previous Draw, so the ones about
