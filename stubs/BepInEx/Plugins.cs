@@ -22,18 +22,21 @@ namespace BepInEx
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
 
-        public BepInDependency(string guid, string minimumVersion) => (DependencyGUID, MinimumVersion) = (guid, minimumVersion);
-        public BepInDependency(string guid, DependencyFlags flags) => (DependencyGUID, Flags) = (guid, flags);
+        public BepInDependency(string guid, string minimumVersion)
+        {
+        }
 
-        public string DependencyGUID { get; }
-        public string MinimumVersion { get; }
-        public DependencyFlags Flags { get; } = DependencyFlags.HardDependency;
+        public BepInDependency(string guid, DependencyFlags flags)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class BepInIncompatibility(string guid) : Attribute
+    public sealed class BepInIncompatibility : Attribute
     {
-        public string IncompatibilityGUID { get; } = guid;
+        public BepInIncompatibility(string guid)
+        {
+        }
     }
 
     /// <summary>

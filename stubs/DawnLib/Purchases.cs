@@ -25,7 +25,7 @@ namespace Dawn
 
         public static HiddenPurchaseResult Hidden() => new();
 
-        public sealed class SuccessPurchaseResult : TerminalPurchaseResult;
+        private sealed class SuccessPurchaseResult : TerminalPurchaseResult;
 
         public sealed class FailedPurchaseResult : TerminalPurchaseResult;
 
