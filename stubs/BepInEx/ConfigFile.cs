@@ -14,7 +14,7 @@ public class ConfigFile
     private readonly string _path;
     // Every value typed in the file, bound or not, so unbound ones are written back too.
     private readonly Dictionary<(string Section, string Key), string> _typed = new();
-    private readonly List<(string Section, string Key, string Description, string Default, Func<string> Value)> _bound = new();
+    private readonly List<(string Section, string Key, string Description, string Default, string Value)> _bound = new();
 
     public ConfigFile(string path)
     {
@@ -55,7 +55,7 @@ public class ConfigFile
             about += "\nAcceptable values: " + string.Join(", ", Enum.GetNames(typeof(T)));
         }
 
-        _bound.Add((section, key, about, defaultValue.ToString(), () => entry.Value.ToString()));
+        _bound.Add((section, key, about, defaultValue.ToString(), entry.Value.ToString()));
         Write();
         return entry;
     }
@@ -95,7 +95,7 @@ public class ConfigFile
             text.Append($"[{section}]\n");
             foreach (var entry in _bound.Where(entry => entry.Section == section))
             {
-                text.Append($"\n## {entry.Description.Replace("\n", "\n## ")}\n# Default value: {entry.Default}\n{entry.Key} = {entry.Value()}\n");
+                text.Append($"\n## {entry.Description.Replace("\n", "\n## ")}\n# Default value: {entry.Default}\n{entry.Key} = {entry.Value}\n");
             }
 
             foreach (var typed in _typed.Where(typed => typed.Key.Section == section && !_bound.Any(entry => (entry.Section, entry.Key) == typed.Key)))
