@@ -51,7 +51,7 @@ internal sealed class ExcludedMoons {
     private static bool Names(string entry, DawnMoonInfo moon) =>
         string.Equals(entry, moon.Key.ToString(), StringComparison.OrdinalIgnoreCase) ||
         string.Equals(entry, moon.Level.PlanetName, StringComparison.OrdinalIgnoreCase) ||
-        string.Equals(LettersOnly(entry), moon.GetNumberlessPlanetName(), StringComparison.OrdinalIgnoreCase);
+        string.Equals(LettersOnly(entry), LettersOnly(moon.GetNumberlessPlanetName()), StringComparison.OrdinalIgnoreCase);
 
     private static string LettersOnly(string text) {
         System.Text.StringBuilder letters = new System.Text.StringBuilder(text.Length);
