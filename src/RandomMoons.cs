@@ -10,10 +10,10 @@ namespace RandomMoons;
 /// optional. The plugin won't load alongside LethalMoonUnlocks.
 /// </summary>
 [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
-[BepInDependency("com.github.teamxiaolan.dawnlib", "0.9.25")]
-[BepInDependency("LethalNetworkAPI", "3.4.2")]
-[BepInDependency("imabatby.lethallevelloader", BepInDependency.DependencyFlags.SoftDependency)]
-[BepInIncompatibility("com.xmods.lethalmoonunlocks")]
+[BepInDependency(DawnGuid, "0.9.25")]
+[BepInDependency(LethalNetworkApiGuid, "3.4.2")]
+[BepInDependency(LethalLevelLoaderGuid, BepInDependency.DependencyFlags.SoftDependency)]
+[BepInIncompatibility(LethalMoonUnlocksGuid)]
 public class RandomMoons : BaseUnityPlugin
 {
     public static RandomMoons Instance { get; private set; } = null!;

@@ -19,7 +19,7 @@ internal static class MoonHiding {
     public static void Init() {
         // This only warns. Route refusals still apply whatever the setting.
         if (Dawn.Internal.DawnConfig.VanillaCompatibility.Value) {
-            string who = Chainloader.PluginInfos.ContainsKey("imabatby.lethallevelloader")
+            string who = Chainloader.PluginInfos.ContainsKey(RandomMoons.LethalLevelLoaderGuid)
                 ? "LethalLevelLoader's moons catalogue will list every moon"
                 : "the game's moons catalogue will list every vanilla moon";
             RandomMoons.Logger.LogWarning(
