@@ -54,7 +54,7 @@ internal static class MoonHiding {
     /// skipped moon.
     /// </summary>
     public static OfferPredicate Find(SelectableLevel level) =>
-        (level.GetDawnInfo()?.DawnPurchaseInfo.PurchasePredicate as OfferPredicate);
+        level.GetDawnInfo()?.DawnPurchaseInfo.PurchasePredicate as OfferPredicate;
 
     /// <summary>
     /// The taken-over predicate for a routed-to level, when there is one and the current

@@ -76,7 +76,7 @@ public class StartOfRoundPatch {
             .ThrowIfInvalid("Couldn't find the host's route check in StartOfRound.ChangeLevelServerRpc.");
         // The inserted check jumps to this same label, so a refused route leaves by the path the
         // game takes for a challenge file.
-        System.Reflection.Emit.Label route = (System.Reflection.Emit.Label)matcher.Operand;
+        Label route = (Label)matcher.Operand;
 
         // Inserted right after that branch. Argument 1 is the RPC's level id (argument 0 is the
         // instance), and a true from IsNotOffered takes the jump.
