@@ -118,8 +118,8 @@ internal static class Draws
             var riskLevel = moons[i].Moon.Level.riskLevel ?? "";
 
             // A moon with no recorded Absence starts at 1.
-            pool.Add(Absences.TryGetValue(key, out var heldBack)
-                ? new PoolMoon(key, riskLevel, heldBack)
+            pool.Add(Absences.TryGetValue(key, out var absence)
+                ? new PoolMoon(key, riskLevel, absence)
                 : new PoolMoon(key, riskLevel, 1));
         }
 
@@ -203,20 +203,20 @@ internal static class Draws
                                       "Risk Level | original purchase state | Moon Pool):");
         foreach (var moon in Dawn.LethalContent.Moons.Values)
         {
-            // The original predicate, not MoonHiding's wrapper.
+            // The predicate in place: MoonHiding's wrapper for a wrapped moon.
             var predicate = moon.DawnPurchaseInfo.PurchasePredicate;
             // Unwraps MoonHiding's predicate so the game's own purchase state is shown.
             var original = (predicate as OfferPredicate)?.Original ?? predicate;
 
             string eligibility;
             // Moons without the wrapper never reach the Moon Pool.
-            if (predicate is not OfferPredicate applicablePredicate)
+            if (predicate is not OfferPredicate wrapper)
             {
                 eligibility = moon.HasTag(Tags.Company)
                     ? "no, the Company building"
                     : "no, not in the catalogue or no route";
             }
-            else if (applicablePredicate.IsLocked)
+            else if (wrapper.IsLocked)
             {
                 eligibility = "no, locked";
             }

@@ -139,18 +139,18 @@ internal sealed class RandomMoonsConfig
         {
             var section = $"Quota {quota}";
             // Quota 3, for example, falls back to "Quota 2's".
-            var falls = quota == 1 ? "the [Defaults]" : $"Quota {quota - 1}'s";
+            var fallback = quota == 1 ? "the [Defaults]" : $"Quota {quota - 1}'s";
 
             _offeredMoons = file.Bind(section, "Offered Moons", "",
-                $"How many moons each Draw offers during Quota {quota}. Empty or -1 uses {falls}.");
+                $"How many moons each Draw offers during Quota {quota}. Empty or -1 uses {fallback}.");
 
             _riskLevelWeights = file.Bind(section, "Risk Level weights", "",
                 $"The Risk Level weights during Quota {quota}, written like the [Defaults] ones. Mode " +
-                $"decides what the Risk Levels not listed here get. Empty or -1 uses {falls}.");
+                $"decides what the Risk Levels not listed here get. Empty or -1 uses {fallback}.");
 
             _otherRiskLevelsWeight = file.Bind(section, "Other Risk Levels weight", "",
                 $"The weight of every Risk Level that no weight lists, during Quota {quota}. Empty or -1 " +
-                $"uses {falls}.");
+                $"uses {fallback}.");
 
             _mode = file.Bind(section, "Mode", QuotaSectionMode.Default,
                 "How this section's Risk Level weights combine with the earlier ones. Default: as Default " +

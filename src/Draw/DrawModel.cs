@@ -108,8 +108,8 @@ public sealed class DrawModel {
 
         // How many quotas' settings apply. Quota 5 with 3 quotas' settings applies all 3; Quota 0
         // applies the first; no quota settings apply none.
-        int days = Math.Min(Math.Max(1, input.Quota), input.QuotaSettings.Count);
-        for (int i = 0; i < days; i++) {
+        int applied = Math.Min(Math.Max(1, input.Quota), input.QuotaSettings.Count);
+        for (int i = 0; i < applied; i++) {
             QuotaSettings quota = input.QuotaSettings[i];
             string section = $"[Quota {i + 1}]";
 
